@@ -44,9 +44,7 @@ namespace Ixlelin.UserPanel
             _WXFLite.Variable("Variables.ZZUID_CODE", "UID22001A");
 
             _WXFLite.Variable("Variables.ZZLOGON_ID", ZZLOGON_ID);
-            // The "hh" format gives a 12-hour clock with no AM/PM marker, so 14:05 is written as
-            // 02:05.
-            _WXFLite.Variable("Variables.ZZDATE_TIME", System.DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
+            _WXFLite.Variable("Variables.ZZDATE_TIME", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
             _WXFLite.Variable("Variables.ZZUID_TITLE", _Captions.Caption("lbl_UID22001A"));
 
