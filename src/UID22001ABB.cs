@@ -97,10 +97,8 @@ namespace Ixlelin.UserPanel
 
                 ZZTrace.Debug(ZFILE_NAME, item.COLUMN_NAME + ZZGeneral.XRequest(strContrl));
 
-                string val = ZZGeneral.XRequest(strContrl);
-                
                 _WXFLite.Variable("XWhere." + item.TABLE_NAME + "." + item.COLUMN_NAME, ZZGeneral.XRequest(strContrl));
-                objZZQLite.AddXWhereClause(item.TABLE_NAME, item.COLUMN_NAME, val);
+                objZZQLite.AddXWhereClause(item.TABLE_NAME, item.COLUMN_NAME, ZZGeneral.XRequest(strContrl));
             }
 
             // Make must run after every filter has been added, since SQLStatement is read from its
@@ -117,9 +115,8 @@ namespace Ixlelin.UserPanel
             // is looked up under UID_CODE using the mapping's own caption as the key.
             foreach (AttributeMapping item in objZZQLite.AttributeMappings)
             {
-                AttributeMapping obj = item;
-                obj.Caption = _Captions.Caption(this.UID_CODE, obj.Caption);
-                _WXFLite.XDeclare(obj);
+                item.Caption = _Captions.Caption(this.UID_CODE, item.Caption);
+                _WXFLite.XDeclare(item);
             }
 
             _WXFLite.XDeclareFinal();
