@@ -44,7 +44,7 @@ namespace Ixlelin.UserPanel
             _WXFLite.Variable("Variables.ZZUID_CODE", "UID22001A");
 
             _WXFLite.Variable("Variables.ZZLOGON_ID", ZZLOGON_ID);
-            _WXFLite.Variable("Variables.ZZDATE_TIME", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+            _WXFLite.Variable("Variables.ZZDATE_TIME", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
             _WXFLite.Variable("Variables.ZZUID_TITLE", _Captions.Caption("lbl_UID22001A"));
 
